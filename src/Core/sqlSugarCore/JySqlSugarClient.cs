@@ -1,0 +1,11 @@
+using SqlSugar;
+
+namespace BelteLin.Core.sqlSugarCore
+{
+    public class JySqlSugarClient : SqlSugarClient
+    {
+        public JySqlSugarClient(ConnectionConfig config) : base(config)
+        {
+        }
+    }
+}
