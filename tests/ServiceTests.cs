@@ -160,9 +160,11 @@ public class ServiceTests
     }
 
     [Theory, InlineData("single"), InlineData("tenant")]
-    public void ExistsAndTotalCountSequence_CountMatchingRows(string kind)
+    public void ExistsAndMesSequences_CountMatchingRows_AndTheSecondsSince1970(string kind)
     {
         var service = Create(kind);
+        var seconds = (int)(DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds;
+        Assert.InRange(service.GetTimeStampSequence(), seconds, seconds + 1);
         Assert.False(service.exists(it => it.Batch == _batch));
         Assert.Equal(1, service.GetTotalCountSequence(it => it.Batch == _batch));
         var all = service.GetTotalCountSequence();
