@@ -123,8 +123,8 @@ public class AdoProvider
 
     private void EndTran(Action<DataContextTransaction> end)
     {
-        end(_transaction ?? throw new InvalidOperationException("No transaction has been begun."));
-        _transaction.Dispose();
+        end(_transaction!);
+        _transaction!.Dispose();
         _transaction = null;
     }
 

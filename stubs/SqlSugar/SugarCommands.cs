@@ -73,9 +73,7 @@ public class SugarUpdateable<T> where T : class
             .ToList();
         var setter = Expression.Lambda<Func<T, T>>(Expression.MemberInit(Expression.New(typeof(T)), bindings), Expression.Parameter(typeof(T), "it"));
 
-        var key = entity.Columns.Single(c => c.IsPrimaryKey);
-        var where = _where ?? _client.KeyIn<T>([InputProperty(key)?.GetValue(_input)
-            ?? throw new InvalidOperationException($"{_input.GetType().Name} carries no value for the key {key.MemberName}.")]);
+        var where = _where ?? _client.KeyIn<T>([InputProperty(entity.Columns.Single(c => c.IsPrimaryKey))?.GetValue(_input)]);
         return _client.Db.GetTable<T>().Where(where).Update(setter);
     }
 

@@ -29,8 +29,7 @@ namespace BelteLin.DbContext.SqlSugar
         /// </summary>
         public JySqlSugarClient GetByTeantId(string db_key, string tenant_id)
         {
-            var config = _configs.FirstOrDefault(c => c.DbKey == db_key && c.TenantId == tenant_id)
-                ?? throw new KeyNotFoundException($"No connection is configured for db_key '{db_key}' and tenant '{tenant_id}'.");
+            var config = _configs.First(c => c.DbKey == db_key && c.TenantId == tenant_id);
             return new JySqlSugarClient(new ConnectionConfig { ConnectionString = config.ConnectionString });
         }
     }
