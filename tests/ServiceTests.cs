@@ -216,6 +216,7 @@ public class ServiceTests
         var b = new TenantMaterialService(Databases.Factory, "B").get_sequence_number();
 
         Assert.Equal(("A-001", "Z-001", "B-001"), (a, z, b));
+        Assert.Equal(1, fromBridge.QueryFirst<TenantSystemCode>(it => it.TenantId == "A" && it.TableName == "Material").Serial);
     }
 
     [Fact]
