@@ -87,7 +87,8 @@ public class ServiceTests
         Assert.Equal((0, 0), flags(service.getById(row.Id)));
 
         service.remove(it => it.Id == row.Id, new { Name = "archived" });
-        Assert.Equal(("archived", (0, 0)), (service.getById(row.Id).Name, flags(service.getById(row.Id))));
+        var archived = service.getById(row.Id);
+        Assert.Equal(("archived", (0, 0)), (archived.Name, flags(archived)));
     }
 
     [Theory, InlineData("single"), InlineData("tenant")]
@@ -109,7 +110,8 @@ public class ServiceTests
         var service = Create(kind);
         var rows = Seed(service, 3);
 
-        Assert.Equal(("b", rows[1].Id), (service.querySingle<MaterialView>(it => it.Id == rows[1].Id).Name, service.querySingle<MaterialView>(it => it.Id == rows[1].Id).Id));
+        var view = service.querySingle<MaterialView>(it => it.Id == rows[1].Id);
+        Assert.Equal(("b", rows[1].Id), (view.Name, view.Id));
         Assert.Equal("c", service.querySingle(it => it.Id == rows[2].Id, it => it.Name));
         Assert.Equal("c", service.querySingle<MaterialView>(it => it.Batch == _batch, it => it.Sort, OrderByType.Desc).Name);
         Assert.Equal("a", service.querySingle(it => it.Batch == _batch, it => it.Sort, it => it.Name, OrderByType.Asc));

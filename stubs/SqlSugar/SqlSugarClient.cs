@@ -46,7 +46,7 @@ public class SqlSugarClient
     {
         Db = new DataContext(new DataOptions().UseMySql(config.ConnectionString, MySqlVersion.MariaDB10, MySqlProvider.MySqlConnector));
         Ado = new AdoProvider(Db);
-        EntityMaintenance = new EntityMaintenance(Db);
+        EntityMaintenance = new EntityMaintenance(this);
     }
 
     public AdoProvider Ado { get; }
@@ -97,12 +97,11 @@ public class EntityInfo
 
 public class EntityMaintenance
 {
-    private readonly DataContext _db;
+    private readonly SqlSugarClient _client;
 
-    internal EntityMaintenance(DataContext db) => _db = db;
+    internal EntityMaintenance(SqlSugarClient client) => _client = client;
 
-    public EntityInfo GetEntityInfo<T>() =>
-        new() { DbTableName = _db.MappingSchema.GetEntityDescriptor(typeof(T)).Name.Name };
+    public EntityInfo GetEntityInfo<T>() => new() { DbTableName = _client.Entity<T>().Name.Name };
 }
 
 public class AdoProvider
