@@ -283,22 +283,21 @@ public abstract class MultiTenantService<T, TParams> : IService<T, TParams> wher
         }
         PageResult page_result = new PageResult();
 
-        int totalPages = 0;
+        int totalNumber = 0;
 
         // With no order expression, page order is whatever the database returns.
         if (orderExpression == null)
         {
             // Rows are boxed to object so that PageResult can hold any entity type.
-            page_result.rows = Context.Queryable<T>().Where(whereExpression).ToPageList(pageIndex, pageSize, ref totalPages).ToList<object>();
+            page_result.rows = Context.Queryable<T>().Where(whereExpression).ToPageList(pageIndex, pageSize, ref totalNumber).ToList<object>();
         }
         else
         {
-            page_result.rows = Context.Queryable<T>().Where(whereExpression).OrderBy(orderExpression, type).ToPageList(pageIndex, pageSize, ref totalPages).ToList<object>();
+            page_result.rows = Context.Queryable<T>().Where(whereExpression).OrderBy(orderExpression, type).ToPageList(pageIndex, pageSize, ref totalNumber).ToList<object>();
         }
 
-        // The ref value filled by ToPageList is the total row count, despite the variable's name;
-        // it is stored as total.
-        page_result.total = totalPages;
+        // The ref value filled by ToPageList is the total row count; it is stored as total.
+        page_result.total = totalNumber;
 
         return page_result;
     }
