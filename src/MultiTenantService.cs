@@ -329,12 +329,10 @@ public abstract class MultiTenantService<T, TParams> : IService<T, TParams> wher
 
     public int GetTimeStampSequence()
     {
-        var dateTimeStart = new DateTime(1970, 1, 1);
         // Uses local time, not UTC, so the value shifts with the machine's time zone. Example:
         // 2001-09-09 01:46:40 local gives 1000000000. The int cast overflows once the seconds
         // exceed int.MaxValue, in 2038.
-        var dateTimeDiff = DateTime.Now - dateTimeStart;
-        return (int)dateTimeDiff.TotalSeconds;
+        return (int)(DateTime.Now - DateTime.UnixEpoch).TotalSeconds;
     }
     public int GetTotalCountSequence()
     {

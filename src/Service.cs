@@ -487,11 +487,10 @@ namespace BelteLin.OrmFoundation.Service
         /// <returns></returns>
         public int GetTimeStampSequence()
         {
-            DateTime dtstart = new DateTime(1970, 1, 1, 0, 0, 0, 0);
             // This is the whole number of seconds from 1970-01-01 to the current local time, not
             // UTC. For example, 1970-01-02 00:00 local time gives 86400. Two calls within the same
             // second return the same value.
-            return (int)(DateTime.Now - dtstart).TotalSeconds;
+            return (int)(DateTime.Now - DateTime.UnixEpoch).TotalSeconds;
         }
 
         /// <summary>
