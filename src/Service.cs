@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using BelteLin.Core;
 using BelteLin.Core.sqlSugarCore;
 using BelteLin.DbContext.SqlSugar;
-using BelteLin.OrmFoundation.Service;
 using SqlSugar;
 
 namespace BelteLin.OrmFoundation.Service
